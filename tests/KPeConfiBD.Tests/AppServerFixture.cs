@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 
 namespace KPeConfiBD.Tests
 {
@@ -32,7 +33,8 @@ namespace KPeConfiBD.Tests
         {
             string exe = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/AppServer/bin/Debug/net48/AppServer.exe");
             server = Process.Start(new ProcessStartInfo("mono", exe + " " + Port) { RedirectStandardOutput = true });
-            if (!server.StandardOutput.ReadLineAsync().Wait(30000))
+            Task<string> line = server.StandardOutput.ReadLineAsync();
+            if (!line.Wait(30000) || line.Result == null)
             {
                 throw new TimeoutException("the stand-in application server did not start");
             }
