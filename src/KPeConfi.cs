@@ -539,6 +539,11 @@ namespace KPeConfiBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            // The channel being replaced is aborted, not closed: after a lost connection Close throws.
+            if (this.com != null)
+            {
+                ((IClientChannel)this.com).Abort();
+            }
             KactusDiscovery.ServiceWrapper<IKPeConfiWCF> chanel = new KactusDiscovery.ServiceWrapper<IKPeConfiWCF>(valueA, valueB);
             this.com = chanel.Channel;
 
