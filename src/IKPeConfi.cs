@@ -11,7 +11,7 @@ namespace KPeConfiBD
     [Guid("E99AE45D-1985-4B78-9ED8-EA90F75420D2")]
     public interface IKPeConfi
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string serverAddress, string serviceName);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -30,8 +30,8 @@ namespace KPeConfiBD
         /// <summary>
         /// Kept so a reconnect can rebuild the channel with the same two values.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_serverAddress;
+        private string g_serviceName;
         /// <summary>
         /// Sent in place of the service text when a call times out or the connection is lost and no
         /// retry is made.
@@ -524,7 +524,7 @@ namespace KPeConfiBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_serverAddress, g_serviceName);
             // If this login hits another connection failure, ProgramLogin returns 0 rather than
             // throwing, so the retry goes ahead on the new channel.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -535,17 +535,16 @@ namespace KPeConfiBD
         /// <summary>
         /// Must be called before any other method, since com is null until then.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string serverAddress, string serviceName)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_serverAddress = serverAddress;
+            g_serviceName = serviceName;
             // The channel being replaced is aborted, not closed: after a lost connection Close throws.
             if (this.com != null)
             {
                 ((IClientChannel)this.com).Abort();
             }
-            KactusDiscovery.ServiceWrapper<IKPeConfiWCF> chanel = new KactusDiscovery.ServiceWrapper<IKPeConfiWCF>(valueA, valueB);
-            this.com = chanel.Channel;
+            this.com = new KactusDiscovery.ServiceWrapper<IKPeConfiWCF>(serverAddress, serviceName).Channel;
 
         }
 

@@ -4,16 +4,15 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Builds the channel that every KPeConfi call goes through: net.tcp with no security to
-    /// net.tcp://{valueA}/{valueB}, valueA the application server's host and port and valueB the
-    /// service's name.
+    /// net.tcp://{serverAddress}/{serviceName}, serverAddress the application server's host and port.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string serverAddress, string serviceName)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + serverAddress + "/" + serviceName));
             Channel = factory.CreateChannel();
         }
     }
