@@ -48,10 +48,10 @@ namespace KPeConfiBD
             // once; a failure in the retry leaves this method without being wrapped.
             try
             {
-                object pOwnerData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // Null is replaced by DBNull so the COM caller gets an empty variant instead of a
                 // missing value.
-                return pOwnerData == null ? DBNull.Value : pOwnerData;
+                return result == null ? DBNull.Value : result;
             }
             catch (FaultException  ex)
             {
@@ -62,15 +62,15 @@ namespace KPeConfiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object pOwnerData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return pOwnerData == null ? DBNull.Value : pOwnerData;
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return result == null ? DBNull.Value : result;
 
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object pOwnerData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return pOwnerData == null ? DBNull.Value : pOwnerData;
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return result == null ? DBNull.Value : result;
             }
             catch (Exception ex)
             {
@@ -107,11 +107,11 @@ namespace KPeConfiBD
 
             try
             {
-                object pOwnerData = (com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsProcedure, ref OwnerData));
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsProcedure, ref OwnerData);
                 // Params is not filled from the service reply; the caller always gets an empty
                 // string back.
                 Params = "";
-                return pOwnerData;
+                return result;
             }
             catch (FaultException ex)
             {
@@ -120,17 +120,17 @@ namespace KPeConfiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object pOwnerData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsProcedure, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsProcedure, ref OwnerData);
                 Params = "";
-                return pOwnerData;
+                return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object pOwnerData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsProcedure, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsProcedure, ref OwnerData);
                 Params = "";
 
-                return pOwnerData;
+                return result;
             }
             catch (Exception ex)
             {
