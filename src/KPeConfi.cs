@@ -95,7 +95,7 @@ namespace KPeConfiBD
                 Params = "";
             }
             object[] paramsProcedure;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 paramsProcedure = (object[])Params;
             }
@@ -434,8 +434,7 @@ namespace KPeConfiBD
             try
             {
                 object[] nDataIN = (object[])pDataIN;
-                int iResult = com.GenerarRMT(nDataIN);
-                return iResult;
+                return com.GenerarRMT(nDataIN);
             }
             catch (FaultException ex)
             {
